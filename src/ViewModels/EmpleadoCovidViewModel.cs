@@ -1,0 +1,12 @@
+namespace myOrder.ViewModels
+{
+    /// <summary>
+    /// Holds no state and no behaviour yet.
+    /// </summary>
+    public class EmpleadoCovidViewModel
+    {
+        public EmpleadoCovidViewModel()
+        {
+        }
+    }
+}
