@@ -3,7 +3,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 namespace myOrder.Tools {
-    [XamlFilePath("Tools\\InfoHuespPopUp.xaml")]
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class InfoHuespPopUp : PopupPage {
         public InfoHuespPopUp() {

@@ -1,4 +1,3 @@
-using myOrder.Common.Models;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 

@@ -1,0 +1,8 @@
+namespace myOrder.DependencyServices
+{
+    public interface IAppVersionAndBuild
+    {
+        string GetVersionNumber();
+        string GetBuildNumber();
+    }
+}

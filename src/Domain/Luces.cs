@@ -1,0 +1,7 @@
+namespace myOrder.Domain
+{
+    public class Luces
+    {
+        public int numHab { get; set; }
+    }
+}

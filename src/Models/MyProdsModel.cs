@@ -1,0 +1,6 @@
+namespace myOrder.Models
+{
+    public class MyProdsModel
+    {
+    }
+}

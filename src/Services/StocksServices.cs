@@ -1,0 +1,6 @@
+namespace myOrder.Services
+{
+    public class StocksServices
+    {
+    }
+}

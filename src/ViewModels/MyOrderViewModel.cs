@@ -1,0 +1,6 @@
+namespace myOrder.ViewModels
+{
+    public class MyOrderViewModel : BaseViewModel
+    {
+    }
+}

@@ -1,0 +1,14 @@
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+
+namespace myOrder.Views
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class SupervisionMainPage : ContentPage
+    {
+        public SupervisionMainPage()
+        {
+            InitializeComponent();
+        }
+    }
+}
