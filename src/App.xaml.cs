@@ -14,11 +14,16 @@ namespace myOrder
     {
         #region Attributes
         private static SetUpRepository database;
+        private static string dbPath =
+            Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "myOrder.db3");
         #endregion
 
         #region Properties
-        public static string DbPath { get; set; } =
-            Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "myOrder.db3");
+        public static string DbPath
+        {
+            get { return dbPath; }
+            set { dbPath = value; database = null; }
+        }
 
         public static SetUpRepository DatabaseSetUp
         {
