@@ -100,8 +100,8 @@ namespace myOrder.ViewModels
                 this.MyApp = new AppData();
                 this.mySetUpApp = new SetupApp();
 
-                ReadDataBase();
                 this.gContextLabel = "Habitación";
+                ReadDataBase();
 
                 this.ApiService = new ApiServices();
                 this.Login = new LoginViewModel();
