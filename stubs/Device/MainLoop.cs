@@ -21,7 +21,7 @@ namespace Headless
     {
         readonly object gate = new object();
         readonly Queue<Action> queue = new Queue<Action>();
-        readonly List<(DateTime Due, TimeSpan Every, Func<bool> Tick)> timers = new List<(DateTime, TimeSpan, Func<bool>)>();
+        readonly List<(DateTime Due, TimeSpan Every, Func<bool> Tick, bool Pending)> timers = new List<(DateTime, TimeSpan, Func<bool>, bool)>();
         int operations;
         bool busy, stopped;
         DateTime lastWork = DateTime.UtcNow;
@@ -31,6 +31,7 @@ namespace Headless
         public Action AfterWork { get; set; }
         /// <summary>How long nothing must happen before the app counts as idle (covers answers in flight).</summary>
         public TimeSpan Quiet { get; set; } = TimeSpan.FromMilliseconds(100);
+        public TimeSpan PendingTimer { get; set; } = TimeSpan.FromSeconds(2);
 
         public MainLoop()
         {
@@ -46,9 +47,13 @@ namespace Headless
 
         public void Enqueue(Action work) { lock (gate) { queue.Enqueue(work); Monitor.PulseAll(gate); } }
 
-        public void StartTimer(TimeSpan every, Func<bool> tick)
+        /// <summary>A timer counts as pending work until its first tick when that comes within
+        /// PendingTimer; after that (a clock ticking on) it runs in the background.</summary>
+        public void StartTimer(TimeSpan every, Func<bool> tick) => AddTimer(every, tick, every <= PendingTimer);
+
+        void AddTimer(TimeSpan every, Func<bool> tick, bool pending)
         {
-            lock (gate) { timers.Add((DateTime.UtcNow + every, every, tick)); Monitor.PulseAll(gate); }
+            lock (gate) { timers.Add((DateTime.UtcNow + every, every, tick, pending)); Monitor.PulseAll(gate); }
         }
 
         /// <summary>Runs work on the loop and waits for its result (exceptions come back to the caller).</summary>
@@ -65,7 +70,7 @@ namespace Headless
             return result;
         }
 
-        /// <summary>Waits until nothing is queued, no async void operation is open, no timer is pending
+        /// <summary>Waits until nothing is queued, no async void operation or HTTP request is open, no short timer is pending
         /// and the loop has been quiet a moment; false when the limit passed first.</summary>
         public bool WaitIdle(TimeSpan limit)
         {
@@ -74,7 +79,7 @@ namespace Headless
                 while (true)
                 {
                     var now = DateTime.UtcNow;
-                    if (queue.Count == 0 && !busy && operations == 0 && timers.Count == 0 && now - lastWork >= Quiet) return true;
+                    if (queue.Count == 0 && !busy && operations == 0 && !timers.Any(x => x.Pending) && now - lastWork >= Quiet) return true;
                     if (now >= end) return false;
                     Monitor.Wait(gate, 20);
                 }
@@ -99,7 +104,7 @@ namespace Headless
                         {
                             var timer = timers[t];
                             timers.RemoveAt(t);
-                            next = () => { if (timer.Tick()) StartTimer(timer.Every, timer.Tick); };
+                            next = () => { if (timer.Tick()) AddTimer(timer.Every, timer.Tick, false); };
                         }
                         else if (queue.Count > 0) next = queue.Dequeue();
                         else if (timers.Count > 0) Monitor.Wait(gate, timers.Min(x => x.Due) - now + TimeSpan.FromMilliseconds(1));
