@@ -298,6 +298,17 @@ namespace myOrder.ViewModels
             }
         }
 
+        /// <summary>
+        /// Removes an on-screen row and its entry in the save lists, which only AddNovedad rebuilds.
+        /// </summary>
+        public void QuitarNovedad(subNovedadVIewModel novedad)
+        {
+            NovedadesTempo.Remove(novedad);
+            foreach (var lista in new[] { camarOut.novedadesSave, reporte.novedadesSave })
+                foreach (var item in lista.Where(x => x.idNovedad == novedad.idNovedad).ToList())
+                    lista.Remove(item);
+        }
+
         public void ClasificaNovedades(int idClaseNovedad)
         {
             try

@@ -212,7 +212,7 @@ namespace myOrder.ViewModels
                     {
                         IsVisible = true;
                     }
-                    // The first empty result, from the constructor, only sets Flag. Later empty
+                    // The first search, from the constructor, only sets Flag. Later empty
                     // searches show the "no records" alert.
                     if (lsTemp.Count == 0)
                     {
@@ -220,8 +220,8 @@ namespace myOrder.ViewModels
                         {
                             await Application.Current.MainPage.DisplayAlert("", "No se encontraron registros en las fechas seleccionadas", "Ok");
                         }
-                        Flag = true;
                     }
+                    Flag = true;
                     foreach (TraceabilityWaiterModel item in lsTemp)
                     {
                         CsTrcWaiters.Add(item);

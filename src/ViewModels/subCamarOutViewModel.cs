@@ -97,6 +97,8 @@ namespace myOrder.ViewModels
                         }
                         else
                         {
+                            // The shared object may still hold the incidents of an earlier report.
+                            this.camarOutSave.novedadesSave = null;
                             this.saveCamarOut();
                         }
                     }

@@ -20,6 +20,6 @@ namespace myOrder.ViewModels
         #endregion
 
         void quitar(object o)
-        { MainViewModel.GetInstance().newNovedad.NovedadesTempo.Remove(this); }
+        { MainViewModel.GetInstance().newNovedad.QuitarNovedad(this); }
     }
 }
