@@ -6,6 +6,8 @@ namespace myOrder.Domain
 
         public int IdMechanism { get; set; }
 
+        public string NameMechanism { get; set; }
+
         public int IdCause { get; set; }
 
         public bool Active { get; set; }

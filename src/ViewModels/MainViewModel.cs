@@ -32,6 +32,9 @@ namespace myOrder.ViewModels
 
         private ObservableCollection<ClaseProdViewModel> _claseProd;
 
+        // Raised when replaced, so the start page built before login follows the one made there.
+        private LlenaPedidoViewModel _LlenaPedido;
+
         private static MainViewModel instance;
         #endregion
 
@@ -512,7 +515,11 @@ namespace myOrder.ViewModels
         public HabsInitViewModel HabsInit { get; set;}
         public FacturacionViewModel FacturacionViewModel { get; set; }
         public LoginViewModel Login { get; set; }
-        public LlenaPedidoViewModel LlenaPedido { get; set; }
+        public LlenaPedidoViewModel LlenaPedido
+        {
+            get { return _LlenaPedido; }
+            set { SetValue(ref _LlenaPedido, value); }
+        }
         public NewProductViewModel NewProduct { get; set; }
         public MyOrderViewModel MyOrderProducts { get; set; }
         public MasterDetailViewModel MasterDetailViewModel { get; set; }

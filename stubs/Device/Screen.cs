@@ -81,6 +81,8 @@ namespace Headless
                 case Button b:
                     // a button without text goes by its icon, or by the image under it (a transparent button on an image)
                     var name = string.IsNullOrEmpty(b.Text) ? (b.ImageSource as FileImageSource)?.File ?? (b.Parent as Layout<View>)?.Children
+                        .Where(c => Grid.GetRow(c) - Grid.GetRow(b) is int r && r >= 0 && r < Grid.GetRowSpan(b)
+                            && Grid.GetColumn(c) - Grid.GetColumn(b) is int k && k >= 0 && k < Grid.GetColumnSpan(b))
                         .Select(c => ((c as Image)?.Source as FileImageSource)?.File).FirstOrDefault(f => f != null) : b.Text;
                     var caption = string.IsNullOrEmpty(b.Text) ? $"({name})" : b.Text;
                     Add("button", b, name, row);
@@ -172,6 +174,7 @@ namespace Headless
                     var (field, text) = Find("field", arg);
                     if (field == null) return $"? no field '{arg}'";
                     ((InputView)field.Element).Text = text;
+                    (field.Element as SearchBar)?.OnSearchButtonPressed(); // typing in a search bar ends with its search key
                     return null;
                 case "tap": return Tap(arg);
                 case "pick":

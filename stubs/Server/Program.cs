@@ -39,11 +39,18 @@
 //   Traceability
 //   GET  GetWaiters                               TrazabilidadViewModel
 //   GET  GetTraceability?IdCamarera=&Desde=&Hasta= TrazabilidadViewModel
+//   Orders
+//   GET  GetProductos                             LlenaPedidoViewModel   -> [MyProdsModel]
+//   GET  GetHabsHuesp                             LlenaPedidoViewModel   -> [HabHuesp]
+//   POST PostPedido (Pedido)                      LlenaPedidoViewModel   -> KeyValue, name = order number
 //   Stocks
 //   GET  GetBodegas                               StocksViewModel
 //   GET  GetStocks?bodegaId=                      StocksViewModel
 //   GET  PrintStocks?MaquinaId=&BodegaId=         StocksViewModel
 //   Mechanisms
+//   GET  GetRoomsMechanisms                       MecanismosViewModel    -> [Habita] with state
+//   GET  GetCausesMechanisms                      MecanismosViewModel
+//   GET  GetMechanisms?IdRoom=                    MecanismosViewModel    -> [MechanismModel] with on/off
 //   POST PostMechanism (MechanismModel)           SubMecanismosViewModel
 //
 // GETs answer a JSON array of the app class (property names as the C# classes spell them); POSTs
@@ -90,6 +97,7 @@ public static class IntranetServer
         MapHousekeeping(app, s);
         MapSupervision(app, s);
         MapTraceability(app, s);
+        MapOrders(app, s);
         MapStocks(app, s);
         MapMechanisms(app, s);
         return app;
@@ -411,6 +419,47 @@ public static class IntranetServer
         });
     }
 
+    // ---------- orders ----------
+
+    static void MapOrders(WebApplication app, State s)
+    {
+        Get(app, s, "GetProductos", rq => Json(s.Products.OrderBy(p => p.ClassId).ThenBy(p => p.Name).Select(p =>
+        {
+            var c = s.ProductClasses.FirstOrDefault(x => x.Id == p.ClassId);
+            return new
+            {
+                IdProducto = p.Id, IdClase = p.ClassId, NameClase = c?.Name, ShortNameClase = c?.ShortName,
+                NameProducto = p.Name, Costo = p.Price,
+            };
+        })));
+        // Occupied rooms with their guest, checked in when the room's open order was opened.
+        Get(app, s, "GetHabsHuesp", rq => Json(s.Rooms.Where(r => r.State == RoomState.Occupied && s.OpenOrderOf(r.Id) != null)
+            .OrderBy(r => r.Id).Select(r => new HabHuesp
+            {
+                idMesa = r.Id, NameMesa = r.Name, idZona = r.Zone, NameTitular = r.Guest,
+                CheckInn = s.OpenOrderOf(r.Id).Opened.ToString("dd/MM/yy HH:mm"),
+            })));
+        // Adds the lines, priced from their products, to the room's open order (the room's own,
+        // whatever order number the app sends).
+        Post<Pedido>(app, s, "PostPedido", p =>
+        {
+            var r = s.Room(p.idMesa);
+            if (r == null) return NoRoom(p.idMesa);
+            var o = s.OpenOrderOf(r.Id);
+            if (o == null) return Err(400, $"La habitación {r.Name} no tiene una orden abierta");
+            var lines = p.detalle ?? new();
+            if (lines.Count == 0) return Err(400, "El pedido no tiene productos");
+            if (lines.Any(l => l.cant <= 0 || s.Products.All(x => x.Id != l.idProducto)))
+                return Err(400, "Producto o cantidad inválidos");
+            foreach (var l in lines)
+            {
+                var prod = s.Products.First(x => x.Id == l.idProducto);
+                o.Lines.Add(new OrderLine { ProductId = prod.Id, Name = prod.Name, Quantity = l.cant, Price = prod.Price, Note = l.aclaracion });
+            }
+            return Done(r.Id, o.No);
+        });
+    }
+
     // ---------- stocks ----------
 
     static void MapStocks(WebApplication app, State s)
@@ -436,6 +485,17 @@ public static class IntranetServer
 
     static void MapMechanisms(WebApplication app, State s)
     {
+        Get(app, s, "GetRoomsMechanisms", rq => Json(s.Rooms.OrderBy(r => r.Id).Select(s.Habita)));
+        Get(app, s, "GetCausesMechanisms", rq => Json(s.Causes));
+        Get(app, s, "GetMechanisms", rq =>
+        {
+            if (QInt(rq, "IdRoom") is not int id) return Err(400, "GetMechanisms: falta IdRoom");
+            if (s.Room(id) == null) return NoRoom(id);
+            return Json(s.Mechanisms.Where(m => m.IdRoom == id).OrderBy(m => m.IdMechanism).Select(m => new MechanismModel
+            {
+                IdRoom = m.IdRoom, IdMechanism = m.IdMechanism, NameMechanism = m.Name, Active = m.On,
+            }));
+        });
         Post<MechanismModel>(app, s, "PostMechanism", m =>
         {
             var r = s.Room(m.IdRoom);
