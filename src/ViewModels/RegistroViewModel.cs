@@ -228,6 +228,7 @@ namespace myOrder.ViewModels
                 lstServicios = (List<KeyValue>)response.Result;
   
                 Servicios = new ObservableCollection<KeyValue>(toObsServicios());
+                myServicio = Servicios.FirstOrDefault(x => x.valDefecto == true);
 
             }
             catch (Exception ex)
@@ -305,6 +306,7 @@ namespace myOrder.ViewModels
                 lstVehiculos = (List<KeyValue>)response.Result;
 
                 Vehiculos = new ObservableCollection<KeyValue>(toObsVehiculos());
+                myVehiculo = Vehiculos.FirstOrDefault(x => x.valDefecto == true);
 
             }
             catch (Exception ex)

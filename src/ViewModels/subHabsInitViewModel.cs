@@ -50,7 +50,8 @@ namespace myOrder.ViewModels
                     MainViewModel.GetInstance().Registro.GetCardsEnable();
                     MainViewModel.GetInstance().Registro.GetVehicles();
                     await Application.Current.MainPage.Navigation.PushModalAsync(new RegistroPage());
-                    // defecto is set only after the modal page has been pushed.
+                    // defecto is set only after the modal page has been pushed; the loaders also choose
+                    // the defaults when their lists arrive.
                     MainViewModel.GetInstance().Registro.defecto = true;
                     this.isProcessing = false;
                 }
