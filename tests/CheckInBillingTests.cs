@@ -11,13 +11,7 @@ namespace myOrder.Tests
         static DeviceSession CheckInPage()
         {
             var s = new DeviceSession();
-            s.Login("setupadmin", "<SETUP_PASSWORD>");
-            s.Run("menu Configuración");
-            s.Run("pick 1 Registro Habitación");
-            s.Run("toggle 2");
-            s.Run("tap Grabar");
-            s.Restart();
-            s.Login();
+            s.ShowOption("Registro Habitación");
             s.Run("menu Registro Habitación");
             return s;
         }

@@ -61,6 +61,18 @@ namespace myOrder.Tests
             return Run("tap Ingresar");
         }
 
+        /// <summary>Makes a hidden menu option visible through the setup page, then restarts and logs in.</summary>
+        public void ShowOption(string option)
+        {
+            Login("setupadmin", "<SETUP_PASSWORD>");
+            Run("menu Configuración");
+            Run("pick 1 " + option);
+            Run("toggle 2");
+            Run("tap Grabar");
+            Restart();
+            Login();
+        }
+
         public void Dispose()
         {
             Device?.Dispose();

@@ -10,13 +10,7 @@ namespace myOrder.Tests
         {
             using (var session = new DeviceSession())
             {
-                session.Login("setupadmin", "<SETUP_PASSWORD>");
-                session.Run("menu Configuración");
-                session.Run("pick 1 Mecanismos");
-                session.Run("toggle 2");
-                session.Run("tap Grabar");
-                session.Restart();
-                session.Login();
+                session.ShowOption("Mecanismos");
                 Assert.Contains("> MecanismosPage", session.Run("menu Mecanismos"));
 
                 Assert.Contains("label: Libre", session.Run("pick 1 101"));
