@@ -34,32 +34,13 @@ namespace myOrder.Services
         {
             try
             {
-                var connection = await this.CheckConnection();
-                if (!connection.IsSuccess)
+                var response = await this.Send(urlBase, client => client.GetAsync(prefix + controller));
+                if (response.IsSuccess)
                 {
-                    return connection;
+                    response.Result = JsonConvert.DeserializeObject<List<T>>((string)response.Result);
                 }
 
-                using (var client = new HttpClient())
-                {
-                    client.BaseAddress = new Uri(urlBase);
-                    var response = await client.GetAsync(prefix + controller);
-                    var answer = await response.Content.ReadAsStringAsync();
-                    if (!response.IsSuccessStatusCode)
-                    {
-                        return new Response
-                        {
-                            IsSuccess = false,
-                            Message = answer,
-                        };
-                    }
-
-                    return new Response
-                    {
-                        IsSuccess = true,
-                        Result = JsonConvert.DeserializeObject<List<T>>(answer),
-                    };
-                }
+                return response;
             }
             catch (Exception ex)
             {
@@ -75,33 +56,8 @@ namespace myOrder.Services
         {
             try
             {
-                var connection = await this.CheckConnection();
-                if (!connection.IsSuccess)
-                {
-                    return connection;
-                }
-
                 var content = new StringContent(JsonConvert.SerializeObject(model), Encoding.UTF8, "application/json");
-                using (var client = new HttpClient())
-                {
-                    client.BaseAddress = new Uri(urlBase);
-                    var response = await client.PostAsync(prefix + controller, content);
-                    var answer = await response.Content.ReadAsStringAsync();
-                    if (!response.IsSuccessStatusCode)
-                    {
-                        return new Response
-                        {
-                            IsSuccess = false,
-                            Message = answer,
-                        };
-                    }
-
-                    return new Response
-                    {
-                        IsSuccess = true,
-                        Result = answer,
-                    };
-                }
+                return await this.Send(urlBase, client => client.PostAsync(prefix + controller, content));
             }
             catch (Exception ex)
             {
@@ -109,6 +65,40 @@ namespace myOrder.Services
                 {
                     IsSuccess = false,
                     Message = ex.Message,
+                };
+            }
+        }
+
+        /// <summary>
+        /// Runs the request when connected: the answer's text in Result, or as Message when the
+        /// server refuses.
+        /// </summary>
+        private async Task<Response> Send(string urlBase, Func<HttpClient, Task<HttpResponseMessage>> request)
+        {
+            var connection = await this.CheckConnection();
+            if (!connection.IsSuccess)
+            {
+                return connection;
+            }
+
+            using (var client = new HttpClient())
+            {
+                client.BaseAddress = new Uri(urlBase);
+                var response = await request(client);
+                var answer = await response.Content.ReadAsStringAsync();
+                if (!response.IsSuccessStatusCode)
+                {
+                    return new Response
+                    {
+                        IsSuccess = false,
+                        Message = answer,
+                    };
+                }
+
+                return new Response
+                {
+                    IsSuccess = true,
+                    Result = answer,
                 };
             }
         }
