@@ -43,6 +43,11 @@ namespace myOrder.Tests
                 Assert.Contains("label: Versión 1.0.0", session.Run("menu Acerca de"));
                 Assert.DoesNotContain("Versión", session.Run("tap Ok"));
                 Assert.Contains("== LoginPage", session.Run("menu Cerrar Sesión"));
+
+                session.Run("type Usuario luis");
+                Assert.Contains("ALERT Error: Especifique una clave", session.Run("tap Ingresar"));
+                Assert.Contains("== MasterDetailPage > LlenaPedidoPage2", session.Login("luis"));
+                Assert.Contains("> MainCamarTabbedPage", session.Run("menu Camarería"));
             }
         }
 

@@ -155,6 +155,7 @@ namespace myOrder.ViewModels
                             this.ItemSelected.TargetType = typeof(LoginPage);
                             Application.Current.MainPage = new LoginPage();
                             MainViewModel.GetInstance().Login.IsEnabled = false;
+                            MainViewModel.GetInstance().Instance();
                             return;
 
                         default:
