@@ -79,5 +79,32 @@ namespace myOrder.Tests
                 Assert.Contains("row: Mecanismos", session.Run("menu"));
             }
         }
+
+        [Fact]
+        public void SetupChoosingAnOptionOnlyShowsItsSwitchesAndEachToggleWrites()
+        {
+            using (var session = new DeviceSession())
+            {
+                session.Login("setupadmin", "<SETUP_PASSWORD>");
+                session.Run("menu Configuración");
+                var screen = session.Run("pick 1 Registro Pedido");
+                Assert.Contains("switch 1: on", screen);
+                Assert.Contains("switch 2: on", screen);
+                session.Run("pick 1 Registro Habitación");
+                session.Run("toggle 1");
+                session.Run("toggle 2");
+                session.Run("pick 1 Registro Pedido");
+                session.Run("toggle 1");
+                Assert.Contains("switch 2: off", session.Run("pick 1 Mecanismos"));
+                Assert.Contains("Operación exitosa", session.Run("tap Grabar"));
+
+                session.Restart();
+                session.Login();
+                var menu = session.Run("menu");
+                Assert.Contains("row: Registro Habitación", menu);
+                Assert.Contains("row: Registro Pedido", menu);
+                Assert.DoesNotContain("row: Mecanismos", menu);
+            }
+        }
     }
 }

@@ -64,11 +64,10 @@ namespace myOrder.ViewModels
         public SetupMain OptionSelected
         {
             get { return _OptionSelected; }
-            // Flag is cleared before each of the two assignments. Loading a selected option then
-            // runs UpdateOption with Flag false, so it only re-arms Flag and writes nothing back
-            // to the list. Once both are set, Flag is true again, so later user toggles do update
-            // the item.
-            set { SetValue(ref _OptionSelected, value); Flag = false; IsMain = value.IsMain; Flag = false; IsVisible = value.IsVisible; }
+            // Flag stays cleared while both switches are loaded, so loading a selected option (and the
+            // switches writing the shown values back) writes nothing to the list. Flag is set again
+            // afterwards, so later user toggles do update the item.
+            set { SetValue(ref _OptionSelected, value); Flag = false; IsMain = value.IsMain; IsVisible = value.IsVisible; Flag = true; }
         }
         public List<SetupMain> CsOptions
         {
@@ -124,8 +123,8 @@ namespace myOrder.ViewModels
         }
 
         /// <summary>
-        /// Writes the switches into the matching item of CsOptions. The first call after Flag is
-        /// cleared is skipped and sets Flag back to true.
+        /// Writes the switches into the matching item of CsOptions, unless Flag is cleared while an
+        /// option is loaded.
         /// </summary>
         private async void UpdateOption()
         {
@@ -136,10 +135,6 @@ namespace myOrder.ViewModels
                     SetupMain xItem = CsOptions.FirstOrDefault(x => x.Id == OptionSelected.Id);
                     xItem.IsMain = IsMain;
                     xItem.IsVisible = IsVisible;
-                }
-                else
-                {
-                    Flag = true;
                 }
 
             }
