@@ -47,11 +47,11 @@ namespace myOrder.Tests
         }
 
         /// <summary>Starts the device again on the same data folder, as a person restarts the app.</summary>
-        public string Restart()
+        public string Restart(string server = null)
         {
             Device?.Dispose();
             Device = new HeadlessDevice();
-            return Screen = Device.Start(address, null, DataDir);
+            return Screen = Device.Start(server ?? address, null, DataDir);
         }
 
         public string Login(string user = "ANA", string password = "clave")

@@ -22,6 +22,11 @@ namespace myOrder.Tests
 
                 Assert.Contains("== MasterDetailPage > LlenaPedidoPage2", screen);
                 Assert.Equal("ANA", myOrder.ViewModels.MainViewModel.GetInstance().MyApp.NameUser);
+
+                // A server address without a port reaches no server but still starts the app.
+                screen = session.Restart("127.0.0.1");
+                Assert.Contains("== LoginPage", screen);
+                Assert.DoesNotContain("ERROR", screen);
             }
         }
 

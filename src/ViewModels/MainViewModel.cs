@@ -130,20 +130,20 @@ namespace myOrder.ViewModels
             this.mySetUpApp = await App.DatabaseSetUp.GetItemSetupAppAsync(1);
             if (this.mySetUpApp == null)
             {
-                CrearRegInicial(1);
+                await CrearRegInicial(1);
                 this.mySetUpApp = await App.DatabaseSetUp.GetItemSetupAppAsync(1);
             }
 
             this.MySetUpMain = await App.DatabaseSetUp.GetItemsSetupMainAsync();
             if (this.MySetUpMain == null || this.MySetUpMain.Count == 0)
             {
-                CrearRegInicial(2);
+                await CrearRegInicial(2);
                 this.MySetUpMain = await App.DatabaseSetUp.GetItemsSetupMainAsync();
             }
 
             InsertDataMyApp();
         }
-        private async void CrearRegInicial(int id)
+        private async Task CrearRegInicial(int id)
         {
             try
             {
@@ -174,7 +174,7 @@ namespace myOrder.ViewModels
                              new SetupMain { IdOption = (int)CsGLobal.IdLogout, NameOption = "Cerrar Sesión", IsMain= false, Icon="Cerrar_Sesion",IsVisible = true},
                         };
 
-                        App.DatabaseSetUp.SaveListItemMainAsync(datos);
+                        await App.DatabaseSetUp.SaveListItemMainAsync(datos);
                         break;
                     default:
                         break;
@@ -201,7 +201,7 @@ namespace myOrder.ViewModels
 
             string[] ipPort;
             ipPort = this.MyApp.IntranetOrder.Split(':');
-            if (ipPort == null) return;
+            if (ipPort.Length < 2) return;
 
             this.MyApp.Host = ipPort[0];
             this.MyApp.Port = Convert.ToInt32(ipPort[1]);
@@ -247,7 +247,7 @@ namespace myOrder.ViewModels
                 await Application.Current.MainPage.DisplayAlert("Error", connection.Message, "Ok");
                 return false;
             }
-            if (!await CrossConnectivity.Current.IsRemoteReachable(this.MyApp.Host, 80, 5000))
+            if (!await CrossConnectivity.Current.IsRemoteReachable(this.MyApp.Host, this.MyApp.Port, 5000))
             {
                 await Application.Current.MainPage.DisplayAlert("Error -> " + this.MyApp.Host + ":" + this.MyApp.Port.ToString(), connection.Message, "Ok");
                 this.Login.IsEnabled = true;
