@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
@@ -47,6 +48,7 @@ namespace myOrder.Tests
             using var s = Camareria();
             s.Run("tab SALIDA");
             Assert.DoesNotContain("row: 203", s.Run("pick 1 Ana Gómez"));
+            Assert.DoesNotContain("row: 203", s.Run("refresh"));
             s.Run("pick 1 Luis Pérez");
             s.Run("answer Si");
             var screen = s.Run("tap 203 Reportar");
@@ -91,6 +93,20 @@ namespace myOrder.Tests
         }
 
         [Fact]
+        public void AnIncidentPageWhoseListsFailToLoadCloses()
+        {
+            using var s = Camareria();
+            s.Run("tab SALIDA");
+            s.Server.StopAsync().GetAwaiter().GetResult();
+            s.Run("answer Si");
+            s.Run("answer Si");
+            var screen = s.Run("tap 203 Reportar");
+
+            Assert.Contains("ALERT Error A-TipNovedades", screen);
+            Assert.DoesNotContain("NovedadPage", screen);
+        }
+
+        [Fact]
         public void RoomRowsAreOnePerRoomPreferringTheReturnedOneWithTheirStateIcon()
         {
             // The rows build timers through the platform, so a device runs meanwhile.
@@ -100,13 +116,17 @@ namespace myOrder.Tests
             var camarIn = (CamarInViewModel)RuntimeHelpers.GetUninitializedObject(typeof(CamarInViewModel));
             Field(camarIn, "lstHabSucias", new List<Habita>
             {
-                Row(2, false, "a"), Row(1, false, "plain"), Row(1, true, "returned"), Row(2, false, "b"),
+                Row(2, false, "a"), Row(1, false, "plain"), Row(1, true, "returned"), Row(2, false, "b"), Row(3, null, "new"),
             });
             typeof(CamarInViewModel).GetMethod("LoadRoomActivity", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(camarIn, null);
 
-            Assert.Equal(new[] { "1 returned True", "2 a False" },
+            Assert.Equal(new[] { "1 returned True", "2 a False", "3 new False" },
                 camarIn.HabSucias.Select(h => $"{h.idMesa} {h.NameSuite} {h.viewDetail}"));
             Assert.True(camarIn.HabSucias[0].imgRetoque);
+            var changed = new List<string>();
+            ((INotifyPropertyChanged)camarIn.HabSucias[1]).PropertyChanged += (o, e) => changed.Add(e.PropertyName);
+            camarIn.HabSucias[1].selectEstado();
+            Assert.Contains(nameof(subCamarInViewModel.imgSucia), changed);
 
             var yesterday = DateTime.Now.AddDays(-1);
             string Icon(bool? devuelta, int estado, DateTime sale)

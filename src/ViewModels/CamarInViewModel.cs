@@ -17,6 +17,7 @@ namespace myOrder.ViewModels
     public class CamarInViewModel : BaseViewModel
     {
         public bool IsProcess { get; set; }
+        private bool IsClosed;
         private ApiServices ApiService;
         private bool _IsAllRooms;
         public bool IsAllRooms
@@ -148,9 +149,9 @@ namespace myOrder.ViewModels
                 if (!response.IsSuccess)
                 {
                     await Application.Current.MainPage.DisplayAlert("Error A-Activities", response.Message, "OK");
-                    // A failed load alerts and leaves the page; the other loaders do the same, so
-                    // several failures can each try to pop.
-                    await Application.Current.MainPage.Navigation.PopAsync();
+                    // A failed load alerts and leaves the page; IsClosed lets only the first of
+                    // several failing loaders pop.
+                    if (!IsClosed) { IsClosed = true; await Application.Current.MainPage.Navigation.PopAsync(); }
                     return;
                 }
                 List<KeyValue> data = (List<KeyValue>)response.Result;
@@ -190,7 +191,7 @@ namespace myOrder.ViewModels
                 if (!response.IsSuccess)
                 {
                     await Application.Current.MainPage.DisplayAlert("Error A-HabSucias", response.Message, "OK");
-                    await Application.Current.MainPage.Navigation.PopAsync();
+                    if (!IsClosed) { IsClosed = true; await Application.Current.MainPage.Navigation.PopAsync(); }
                     IsProcess = false;
                     IsRefreshHabs = false;
                     return;
@@ -221,9 +222,8 @@ namespace myOrder.ViewModels
                 foreach (Habita item in lstHabSucias)
                 {
                     item.viewDetail = false;
-                    // devuelta is read with .Value, so a row with a null devuelta throws and the
-                    // whole list fails into the catch below.
-                    if (item.devuelta.Value) { item.viewDetail = true; }
+                    // A null devuelta counts as not returned.
+                    if (item.devuelta == true) { item.viewDetail = true; }
                 }
                 foreach (Habita item in lstHabSucias)
                 {
@@ -235,7 +235,7 @@ namespace myOrder.ViewModels
                     // returned rows survive, so the detail view wins for that room.
                     if (lstHabsSucias.Exists(x => x.idMesa == item.idMesa && x.devuelta == true))
                     {
-                        lstHabsSucias.RemoveAll(x => x.idMesa == item.idMesa && x.devuelta == false);
+                        lstHabsSucias.RemoveAll(x => x.idMesa == item.idMesa && x.devuelta != true);
                     }
                 }
                 lstHabSucias = new List<Habita>();
@@ -270,7 +270,7 @@ namespace myOrder.ViewModels
                 if (!response.IsSuccess)
                 {
                     await Application.Current.MainPage.DisplayAlert("Error A-Camareros", response.Message, Languages.Accept);
-                    await Application.Current.MainPage.Navigation.PopAsync();
+                    if (!IsClosed) { IsClosed = true; await Application.Current.MainPage.Navigation.PopAsync(); }
                     return;
                 }
                 lstCamareros = (List<Camarero>)response.Result;
@@ -292,7 +292,7 @@ namespace myOrder.ViewModels
                 if (!response.IsSuccess)
                 {
                     await Application.Current.MainPage.DisplayAlert("Error A-Labores", response.Message, Languages.Accept);
-                    await Application.Current.MainPage.Navigation.PopAsync();
+                    if (!IsClosed) { IsClosed = true; await Application.Current.MainPage.Navigation.PopAsync(); }
                     return;
                 }
                 lstAcciones = (List<AccionCamar>)response.Result;

@@ -32,6 +32,7 @@ namespace myOrder.ViewModels
         private CamarOut _camarSave;
         private bool _detailVis;
         private bool isProcessing;
+        private bool isClosed;
         private bool _isRefreshHabs;
         private bool _viewDetails;
 
@@ -56,9 +57,8 @@ namespace myOrder.ViewModels
                 SetValue(ref _myCamarero, value);
                 if (value != null)
                 {
-                    // Every non-null pick rebuilds HabSucias from lstHabSucias. If the pick
-                    // happens before LoadHabsCamar has filled that list, FindAll throws, and the
-                    // catch in ClasificaHabs shows it as an alert.
+                    // Every non-null pick rebuilds HabSucias from lstHabSucias. A pick made
+                    // before LoadHabsCamar has filled that list is applied when the rooms arrive.
                     ClasificaHabs(value.IdCamarero);
                 }
             }
@@ -102,8 +102,7 @@ namespace myOrder.ViewModels
             get
             {
                 // A new RelayCommand is built on each read of the property. Pull-to-refresh
-                // reloads the whole list, so any attendant filter in force is dropped until an
-                // attendant is picked again.
+                // reloads the whole list and applies the attendant filter in force again.
                 return new RelayCommand(LoadHabsCamar);
             }
         }
@@ -155,8 +154,8 @@ namespace myOrder.ViewModels
                     await Application.Current.MainPage.DisplayAlert("Error A-Camareros",
                     response.Message, Languages.Accept);
                     // On failure the alert is shown and the page is popped. If more than one
-                    // loader fails, each one pops in turn.
-                    await Application.Current.MainPage.Navigation.PopAsync();
+                    // loader fails, only the first one pops.
+                    if (!this.isClosed) { this.isClosed = true; await Application.Current.MainPage.Navigation.PopAsync(); }
                     return;
                 }
 
@@ -187,7 +186,7 @@ namespace myOrder.ViewModels
                 {
                     await Application.Current.MainPage.DisplayAlert("Error A-TipNovedades",
                     response.Message, Languages.Accept);
-                    await Application.Current.MainPage.Navigation.PopAsync();
+                    if (!this.isClosed) { this.isClosed = true; await Application.Current.MainPage.Navigation.PopAsync(); }
                     return;
                 }
 
@@ -220,7 +219,7 @@ namespace myOrder.ViewModels
                 {
                     await Application.Current.MainPage.DisplayAlert("Error A-ClaseNovedad",
                     response.Message, Languages.Accept);
-                    await Application.Current.MainPage.Navigation.PopAsync();
+                    if (!this.isClosed) { this.isClosed = true; await Application.Current.MainPage.Navigation.PopAsync(); }
                     return;
                 }
 
@@ -250,12 +249,12 @@ namespace myOrder.ViewModels
                 if (!response.IsSuccess)
                 {
                     await Application.Current.MainPage.DisplayAlert("Error A-HabCamar Out", response.Message, "OK");
-                    await Application.Current.MainPage.Navigation.PopAsync();
+                    if (!this.isClosed) { this.isClosed = true; await Application.Current.MainPage.Navigation.PopAsync(); }
                     return;
                 }
 
                 this.lstHabSucias = (List<Habita>)response.Result;
-                this.HabSucias = new ObservableCollection<subCamarOutViewModel>(this.ToObsHabSucias());
+                this.ClasificaHabs(this.MyCamarero == null ? -9 : this.MyCamarero.IdCamarero);
                 // Clears the refresh spinner on success and also in the catch. On the
                 // IsSuccess-false path it is left as it was before the page is popped.
                 IsRefreshHabs = false;
@@ -272,6 +271,7 @@ namespace myOrder.ViewModels
         {
             try
             {
+                if (this.lstHabSucias == null) { return; }
                 if (idCamar != -9)
                 {
                     // FindAll filters the cached list without calling the service again. When no

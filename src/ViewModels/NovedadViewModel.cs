@@ -24,6 +24,7 @@ namespace myOrder.ViewModels
         /// awaiting; every exit path resets it to false.
         /// </summary>
         private bool                                        isProcesssing;
+        private bool                                        isClosed;
         private ApiServices                                 apiService;
 
         /// <summary>
@@ -103,7 +104,14 @@ namespace myOrder.ViewModels
         public bool mantenimiento
         {
             get => _mantenimiento;
-            set => SetValue(ref _mantenimiento, value);
+            set
+            {
+                SetValue(ref _mantenimiento, value);
+                // The incidents already added move to the save list of the report now chosen.
+                var desde = value ? camarOut.novedadesSave : reporte.novedadesSave;
+                var hacia = value ? reporte.novedadesSave : camarOut.novedadesSave;
+                foreach (Novedad item in desde.ToList()) { desde.Remove(item); hacia.Add(item); }
+            }
         }
 
         /// <summary>
@@ -179,7 +187,7 @@ namespace myOrder.ViewModels
                 if (!response.IsSuccess)
                 {
                     await App.Current.MainPage.DisplayAlert("Error A-TipNovedades", response.Message, Languages.Accept);
-                    await App.Current.MainPage.Navigation.PopAsync();
+                    if (!isClosed) { isClosed = true; await App.Current.MainPage.Navigation.PopModalAsync(); }
                     return;
                 }
 
@@ -208,9 +216,8 @@ namespace myOrder.ViewModels
                 if (!response.IsSuccess)
                 {
                     await App.Current.MainPage.DisplayAlert("Error A-ClaseNovedad", response.Message, Languages.Accept);
-                    // Uses PopAsync while save and cancel use PopModalAsync, so this assumes a
-                    // navigation stack.
-                    await App.Current.MainPage.Navigation.PopAsync();
+                    // The page is modal, as save and cancel know; only the first failing load closes it.
+                    if (!isClosed) { isClosed = true; await App.Current.MainPage.Navigation.PopModalAsync(); }
                     return;
                 }
 
@@ -243,8 +250,7 @@ namespace myOrder.ViewModels
                                 // The save list is rebuilt from all on-screen rows on every add,
                                 // instead of appending, so it always mirrors NovedadesTempo. Both
                                 // lists are cleared so only the one chosen by mantenimiento holds
-                                // items; toggling mantenimiento between adds moves the whole list
-                                // on the next add.
+                                // items; toggling mantenimiento moves the whole list at once.
                                 camarOut.novedadesSave.Clear();
                                 reporte.novedadesSave.Clear();
                                 subNovedadVIewModel novedad = new subNovedadVIewModel();
@@ -344,7 +350,7 @@ namespace myOrder.ViewModels
                     isProcesssing = true;
                     string appTecno = App.Current.Resources["APISecurity"].ToString();
                     
-                    // Either list counts, but only the one matching mantenimiento is posted below.
+                    // Only the list matching mantenimiento holds items, and it is the one posted below.
                     if (camarOut.novedadesSave.Count > 0 || reporte.novedadesSave.Count > 0)
                     {
                         var aceptar = await App.Current.MainPage.DisplayAlert("", "¿Agregar novedades?", "Si", "No");

@@ -27,6 +27,7 @@ namespace myOrder.ViewModels
         private int? _idSuite;
         private string _nameMesa;
         private bool isProcessing;
+        private bool isClosed;
         private bool _cardsVisible;
         private string _identifica;
 
@@ -253,7 +254,7 @@ namespace myOrder.ViewModels
                     if (!response.IsSuccess)
                     {
                         await Application.Current.MainPage.DisplayAlert("Error AMyCash-CardsEnabled", response.Message, Languages.Accept);
-                        await Application.Current.MainPage.Navigation.PopAsync();
+                        if (!isClosed) { isClosed = true; await Application.Current.MainPage.Navigation.PopModalAsync(); }
                         return;
                     }
 
@@ -299,7 +300,7 @@ namespace myOrder.ViewModels
                 if (!response.IsSuccess)
                 {
                     await Application.Current.MainPage.DisplayAlert("Error A-Vehiculos", response.Message, Languages.Accept);
-                    await Application.Current.MainPage.Navigation.PopAsync();
+                    if (!isClosed) { isClosed = true; await Application.Current.MainPage.Navigation.PopModalAsync(); }
                     return;
                 }
 
@@ -386,12 +387,14 @@ namespace myOrder.ViewModels
             {
                 if (!isProcessing)
                 {
-                    if (!await Application.Current.MainPage.DisplayAlert("", "¿Desea registrar " + MainViewModel.GetInstance().gContextLabel + " " + idMesa + " ?", "Si", "No"))
-                        return;
-
-                    // The flag is set only after the user confirms, so answering No leaves the
-                    // command usable.
+                    // The flag is set before the confirmation, and answering No clears it again.
                     isProcessing = true;
+                    if (!await Application.Current.MainPage.DisplayAlert("", "¿Desea registrar " + MainViewModel.GetInstance().gContextLabel + " " + idMesa + " ?", "Si", "No"))
+                    {
+                        isProcessing = false;
+                        return;
+                    }
+
                     // A service is required. An id of 0 counts as not chosen.
                     if (myServicio == null || myServicio.id == 0)
                     {

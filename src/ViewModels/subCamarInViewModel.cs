@@ -11,7 +11,7 @@ using Xamarin.Forms;
 
 namespace myOrder.ViewModels
 {
-    public class subCamarInViewModel : Habita
+    public class subCamarInViewModel : Habita, INotifyPropertyChanged
     {
         public event PropertyChangedEventHandler PropertyChanged;
 
@@ -36,7 +36,7 @@ namespace myOrder.ViewModels
             set
             {
                 _imgRetoque = value;
-                OnPropertyChanged("imgLeftOne");
+                OnPropertyChanged(nameof(imgRetoque));
             }
         }
 
@@ -46,7 +46,7 @@ namespace myOrder.ViewModels
             set
             {
                 _imgArreglo = value;
-                OnPropertyChanged("imgCenterOne");
+                OnPropertyChanged(nameof(imgArreglo));
             }
         }
 
@@ -56,7 +56,7 @@ namespace myOrder.ViewModels
             set
             {
                 _imgSucia = value;
-                OnPropertyChanged("imgRightOne");
+                OnPropertyChanged(nameof(imgSucia));
             }
         }
 
@@ -66,7 +66,7 @@ namespace myOrder.ViewModels
             set
             {
                 _imgCInn = value;
-                OnPropertyChanged("imgLeftTwo");
+                OnPropertyChanged(nameof(imgCInn));
             }
         }
 
@@ -76,7 +76,7 @@ namespace myOrder.ViewModels
             set
             {
                 _imgCOut = value;
-                OnPropertyChanged("imgCenterTwo");
+                OnPropertyChanged(nameof(imgCOut));
             }
         }
 
@@ -86,7 +86,7 @@ namespace myOrder.ViewModels
             set
             {
                 _imgMto = value;
-                OnPropertyChanged("imgRightTwo");
+                OnPropertyChanged(nameof(imgMto));
             }
         }
 
@@ -111,15 +111,16 @@ namespace myOrder.ViewModels
 
         private void StartTimer()
         {
-            // The callback returns true, so it repeats every 15 seconds with no stop. Tiempo stays
-            // unset until the first tick.
+            // The callback repeats every 15 seconds while this row is in the room list on screen;
+            // a reload replaces the rows, and the timers of the old ones stop. Tiempo stays unset
+            // until the first tick.
             Device.StartTimer(TimeSpan.FromSeconds(15), () =>
             {
                 TimeSpan result = (DateTime.Now - FechaSucia);
                 // Only the Hours and Minutes components are used, so whole days are dropped. For
                 // example, 1 day, 2 h and 5 min since FechaSucia shows as "02:05".
                 Tiempo = string.Format("{0:00}:{1:00}", result.Hours, result.Minutes);
-                return true;
+                return MainViewModel.GetInstance().CamarIn?.HabSucias?.Contains(this) == true;
             });
         }
 

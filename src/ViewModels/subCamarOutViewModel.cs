@@ -4,6 +4,7 @@ using myOrder.Helpers;
 using myOrder.Services;
 using myOrder.Views;
 using System;
+using System.Threading.Tasks;
 using System.Windows.Input;
 using Xamarin.Forms;
 
@@ -44,8 +45,8 @@ namespace myOrder.ViewModels
 
         void StartTimer()
         {
-            // The timer returns true, so it repeats every 15 seconds for as long as the app runs.
-            // Each new view model adds one more timer.
+            // The timer repeats every 15 seconds while this row is in the cleaning list on screen;
+            // a reload replaces the rows, and the timers of the old ones stop.
             Device.StartTimer(TimeSpan.FromSeconds(15), () =>
             {
                 TimeSpan TiempoTotal = DateTime.Now - FechaSucia;
@@ -53,7 +54,7 @@ namespace myOrder.ViewModels
                 // 5 min displays as 02:05.
                 Tiempo = string.Format("{0:00}:{1:00}", TiempoTotal.Hours, TiempoTotal.Minutes);
 
-                return true;
+                return MainViewModel.GetInstance().CamarOut?.HabSucias?.Contains(this) == true;
             });
         }
 
@@ -99,11 +100,10 @@ namespace myOrder.ViewModels
                         {
                             // The shared object may still hold the incidents of an earlier report.
                             this.camarOutSave.novedadesSave = null;
-                            this.saveCamarOut();
+                            await this.saveCamarOut();
                         }
                     }
-                    // The flag is cleared once the dialogs close. It does not wait for
-                    // saveCamarOut, which runs without being awaited.
+                    // The flag is cleared once the dialogs close and saveCamarOut has finished.
                     isProcessing = false;
 
                 }
@@ -115,7 +115,7 @@ namespace myOrder.ViewModels
             }
         }
 
-        public async void saveCamarOut()
+        public async Task saveCamarOut()
         {
             try
             {
