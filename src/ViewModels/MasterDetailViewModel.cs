@@ -159,6 +159,7 @@ namespace myOrder.ViewModels
                             return;
 
                         default:
+                            isOpenPage = false;
                             await Application.Current.MainPage.DisplayAlert("MyOrder", "Opción inválida", "Ok");
                             break;
                     }

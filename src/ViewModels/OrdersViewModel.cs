@@ -3,6 +3,7 @@ using myOrder.Domain;
 using myOrder.Services;
 using Newtonsoft.Json;
 using System;
+using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Net.Http;
 using Xamarin.Forms;
@@ -71,8 +72,13 @@ namespace myOrder.ViewModels
             {
                 string appJerarquia = App.Current.Resources["APISecurity"].ToString();
 
-                // The response is neither checked nor stored, so Rooms is not filled by this call.
                 Response response = await apiService.GetList<Habita>(appJerarquia, "/api/GetRoomOccupied", "");
+                if (!response.IsSuccess)
+                {
+                    await App.Current.MainPage.DisplayAlert("Error A-RoomOccupied", response.Message, "Ok");
+                    return;
+                }
+                Rooms = new ObservableCollection<Habita>((List<Habita>)response.Result);
 
             }
             catch (Exception ex)

@@ -143,6 +143,8 @@ namespace myOrder.ViewModels
             }
             catch (System.Exception ex)
             {
+                // A failure turns the switch back off, as the other failure paths do.
+                IsOn = false;
                 await Application.Current.MainPage.DisplayAlert("SubMecanismos ActivateMechanism", ex.Message, "Ok");
             }
 
