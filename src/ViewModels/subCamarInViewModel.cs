@@ -162,7 +162,7 @@ namespace myOrder.ViewModels
                             camarInSave.user = MainViewModel.GetInstance().MyApp.NameUser;
 
                             // The housekeeper counts as busy if this query returns at least one
-                            // room. If the query itself fails, no message is shown and nothing is
+                            // room. If the query itself fails, its error is shown and nothing is
                             // assigned.
                             Response habs = await apiService.GetList<Habita>(appTecno, "/api", "/GetHabCamar?pIdCamar=" + camarInSave.idCamarera.ToString());
                             if (habs.IsSuccess)
@@ -196,6 +196,10 @@ namespace myOrder.ViewModels
                                         MainViewModel.GetInstance().CamarOut.LoadHabsCamar();
                                     }
                                 }
+                            }
+                            else
+                            {
+                                await App.Current.MainPage.DisplayAlert("Error A-HabCamar", habs.Message, Languages.Accept);
                             }
                         }
                         else if (camarInSave.idLabor == -1)
