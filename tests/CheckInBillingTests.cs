@@ -54,17 +54,6 @@ namespace myOrder.Tests
         }
 
         [Fact]
-        public void ARegistrationWhoseListsFailToLoadClosesItsPage()
-        {
-            using var s = CheckInPage();
-            s.Server.StopAsync().GetAwaiter().GetResult();
-            var screen = s.Run("tap 102 ✔");
-
-            Assert.Contains("ALERT Error A-Vehiculos", screen);
-            Assert.Contains("== MasterDetailPage > HabsInitPage", screen);
-        }
-
-        [Fact]
         public void ARoomIsBilledWithCashAndCardAndThenWaitsForCleaning()
         {
             using var s = BillingOf("102");

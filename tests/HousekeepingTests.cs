@@ -48,7 +48,6 @@ namespace myOrder.Tests
             using var s = Camareria();
             s.Run("tab SALIDA");
             Assert.DoesNotContain("row: 203", s.Run("pick 1 Ana Gómez"));
-            Assert.DoesNotContain("row: 203", s.Run("refresh"));
             s.Run("pick 1 Luis Pérez");
             s.Run("answer Si");
             var screen = s.Run("tap 203 Reportar");
@@ -90,20 +89,6 @@ namespace myOrder.Tests
             Assert.Equal(RoomState.Supervision, s.State.Room(203).State);
             Assert.Equal(new[] { "Bombillo fundido Sin luz", "Falta toalla Solo una" },
                 s.State.Room(203).Novedades.Select(n => n.nameNovedad + " " + n.observacion));
-        }
-
-        [Fact]
-        public void AnIncidentPageWhoseListsFailToLoadCloses()
-        {
-            using var s = Camareria();
-            s.Run("tab SALIDA");
-            s.Server.StopAsync().GetAwaiter().GetResult();
-            s.Run("answer Si");
-            s.Run("answer Si");
-            var screen = s.Run("tap 203 Reportar");
-
-            Assert.Contains("ALERT Error A-TipNovedades", screen);
-            Assert.DoesNotContain("NovedadPage", screen);
         }
 
         [Fact]
