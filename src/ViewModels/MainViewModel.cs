@@ -427,7 +427,7 @@ namespace myOrder.ViewModels
                 SetupMain myMain = await App.DatabaseSetUp.GetMainAsync();
                 if (myMain != null)
                 {
-                    myMain.IdOption = 2;
+                    myMain.IdOption = (int)CsPage.IdOrder;
                     do
                     {
                         await Task.Delay(500);

@@ -83,8 +83,8 @@ namespace myOrder.ViewModels
                 SetValue(ref _defecto, value);
                 try
                 {
-                    myServicio = Servicios.FirstOrDefault(x => x.valDefecto == true) ?? null;
-                    myVehiculo = Vehiculos.FirstOrDefault(x => x.valDefecto == true) ?? null;
+                    myServicio = Servicios.FirstOrDefault(x => x.valDefecto == true);
+                    myVehiculo = Vehiculos.FirstOrDefault(x => x.valDefecto == true);
                 }
                 catch(Exception ex)
                 {
