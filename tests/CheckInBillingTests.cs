@@ -5,7 +5,7 @@ using Xunit;
 
 namespace myOrder.Tests
 {
-    /// <summary>Jobs 4 (room check-in) and 5 (billing), with "Registro Habitación" made visible in setup.</summary>
+    /// <summary>Room check-in and billing, with "Registro Habitación" made visible in setup.</summary>
     public class CheckInBillingTests
     {
         static DeviceSession CheckInPage()

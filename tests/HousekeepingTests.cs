@@ -11,7 +11,7 @@ using Xunit;
 
 namespace myOrder.Tests
 {
-    /// <summary>Jobs 8 (assign cleaning), 9 (report cleaned) and 10 (incidents), from Camarería.</summary>
+    /// <summary>Assign cleaning, report a room cleaned and log incidents, from Camarería.</summary>
     public class HousekeepingTests
     {
         static DeviceSession Camareria()

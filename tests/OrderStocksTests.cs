@@ -3,7 +3,7 @@ using Xunit;
 
 namespace myOrder.Tests
 {
-    /// <summary>Jobs 6 (take an order) and 7 (stocks), from the order page after login.</summary>
+    /// <summary>Take an order and check stocks, from the order page after login.</summary>
     public class OrderStocksTests
     {
         static DeviceSession OrderPage()

@@ -10,7 +10,7 @@ using Xunit;
 
 namespace myOrder.Tests
 {
-    /// <summary>Jobs 11 (supervise) and 12 (traceability), from Supervisión.</summary>
+    /// <summary>Supervise a room and look up traceability, from Supervisión.</summary>
     public class SupervisionTests
     {
         static DeviceSession Supervision(params int[] alsoWaiting)
